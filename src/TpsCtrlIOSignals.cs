@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (follow)
                 {
                     signal.Changed += new EventHandler(this._onSignalChanged);
-                    this._showValue(signal, EventArgs.Empty);
+                    item.SubItems[1].Text = _format(signal);
                 }
             }
         }
