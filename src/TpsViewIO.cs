@@ -96,7 +96,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
         {
             try
             {
-                if (mode.OperatingMode == Controller.OperatingModeType.Auto)
+                if (mode.OperatingMode == Controller.OperatingModeType.Auto && this._internalState != InternalState.SystemFailure)
                 {
                     // An empty two-element array passes a null sender and null EventArgs to the
                     // handler.

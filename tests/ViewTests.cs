@@ -74,6 +74,8 @@ public class ViewTests
             Assert.True(Pump(() => CanSet(page, "do1")));
             Device(() => Controller.SetState(Controller.StateType.SysFail));
             Assert.True(Pump(() => !CanSet(page, "do1")));
+            Device(() => Controller.SetOperatingMode(Controller.OperatingModeType.Auto));
+            Application.DoEvents();
             Device(() => Controller.SetOperatingMode(Controller.OperatingModeType.Manual));
             Assert.False(Pump(() => CanSet(page, "do1")));
         }
