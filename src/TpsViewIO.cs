@@ -75,9 +75,9 @@ namespace DRAVEVIO.Robotics.Tps.Views
                 // GenerateException.
                 ExceptionHelp.ReThrowException(this, "TpsViewIO", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "TpsViewIO", exception2);
+                ExceptionHelp.GenerateException(this, "TpsViewIO", exception);
             }
         }
 
@@ -391,9 +391,9 @@ namespace DRAVEVIO.Robotics.Tps.Views
             {
                 ExceptionHelp.ReThrowException(this, "Activate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "Activate", exception2);
+                ExceptionHelp.GenerateException(this, "Activate", exception);
             }
         }
 
@@ -414,9 +414,9 @@ namespace DRAVEVIO.Robotics.Tps.Views
             {
                 ExceptionHelp.ReThrowException(this, "Deactivate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "Deactivate", exception2);
+                ExceptionHelp.GenerateException(this, "Deactivate", exception);
             }
         }
 
